@@ -136,30 +136,27 @@ namespace Common.WCFServices
                              Collect(path, files, folders);
                          }
 
-                         long total = files.Sum(file => LengthOf(file));
+                         var lengths = files.Select(LengthOf).ToList();
+                         long total = lengths.Sum();
                          long done = 0;
                          long cleanedSize = 0;
                          int cleanedItems = 0;
                          bool securityDenied = false;
-                         foreach (var file in files)
+                         for (int i = 0; i < files.Count && !cancelErase; i++)
                          {
-                             if (cancelErase)
-                                 break;
-
-                             long length = LengthOf(file);
                              try
                              {
-                                 EraseFile(file, done, total);
-                                 cleanedSize += length;
+                                 EraseFile(files[i], done, total);
+                                 cleanedSize += lengths[i];
                                  cleanedItems++;
                              }
                              catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
                              {
                                  // A file that is still there refused access; one that is gone
                                  // was removed by someone else.
-                                 securityDenied |= File.Exists(file);
+                                 securityDenied |= File.Exists(files[i]);
                              }
-                             done += length;
+                             done += lengths[i];
                              ReportProgress(done, total);
                          }
 
