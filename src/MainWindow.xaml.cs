@@ -232,11 +232,10 @@ namespace SecureEraseDropAgent
                                                    if (needHide)
                                                    {
                                                        // Runs on a thread-pool thread while holding the
-                                                       // lock, so the hide animation is started
-                                                       // synchronously on the UI thread; needHide is
-                                                       // cleared only after HideWindow has been queued and
-                                                       // run.
-                                                       Dispatcher.Invoke(DispatcherPriority.Normal, (Action)HideWindow);
+                                                       // lock, so the hide animation is only queued on the
+                                                       // UI thread: waiting for it here would deadlock with
+                                                       // a UI thread waiting for the lock.
+                                                       Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)HideWindow);
                                                        needHide = false;
                                                    }
 
