@@ -225,10 +225,17 @@ namespace SecureEraseDropAgent
                     // Hides the window 0.5 s after it is shown, unless ResetHideTimer or a drag
                     // over the grid clears needHide first. A drop that turns out to contain no
                     // files therefore slides the window back out on its own.
-                    hideTimer = new Timer((obj) =>
+                    Timer timer = null;
+                    hideTimer = timer = new Timer((obj) =>
                                            {
                                                lock (hideShowLockObj)
                                                {
+                                                   // A timer that SetHideTimer or ResetHideTimer has
+                                                   // already replaced or dropped was disposed there and
+                                                   // does nothing.
+                                                   if (hideTimer != timer)
+                                                       return;
+
                                                    if (needHide)
                                                    {
                                                        // Runs on a thread-pool thread while holding the
