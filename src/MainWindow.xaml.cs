@@ -724,12 +724,12 @@ namespace SecureEraseDropAgent
             }
 
             // A confirmed drop keeps the window open instead of letting the pending auto-hide
-            // fire.
+            // fire. A hidden window is shown with its body and no new auto-hide.
             ResetHideTimer();
 
             if (!formShown)
             {
-                ShowWindow(null, fromDrop);
+                ShowWindow(null, false);
             }
 
             App.Log("Data total != 0 IsFilesAdded == " + notStoredPaths.Count);
