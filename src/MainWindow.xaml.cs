@@ -246,7 +246,7 @@ namespace SecureEraseDropAgent
                                                        needHide = false;
                                                    }
 
-                                                   // The timer is one-shot (period -1), so it disposes
+                                                   // The timer is one-shot (infinite period), so it disposes
                                                    // itself here whether or not a hide was still
                                                    // pending. This leaves the field null for the next
                                                    // SetHideTimer call.
@@ -256,7 +256,7 @@ namespace SecureEraseDropAgent
                                            },
                                           null,
                                           TimeSpan.FromSeconds(0.5),
-                                          TimeSpan.FromMilliseconds(-1));
+                                          Timeout.InfiniteTimeSpan);
                 }
             }
         }
@@ -947,9 +947,8 @@ namespace SecureEraseDropAgent
 
         private void Eraser_CustomCommandReceived(int command)
         {
-            // Command 10 starts the first-run demo. The window is shown with its body visible
-            // before the demo begins.
-            if (command == 10) // start demo
+            // The window is shown with its body visible before the demo begins.
+            if (command == SecureEraseAppServiceAsCallback.StartDemoCommand)
             {
                 isInDemoMode = true;
                 var ret = Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>

@@ -17,7 +17,7 @@ namespace Common.WCFServices
     /// </summary>
     public class SecureEraseAppServiceAsCallback
     {
-        private const int StartDemoCommand = 10;
+        public const int StartDemoCommand = 10;
         private const int BufferSize = 1 << 20;
 
         private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
