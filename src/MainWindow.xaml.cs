@@ -89,7 +89,7 @@ namespace SecureEraseDropAgent
             eraserAppService.CleaningFinished = Eraser_CleaningFinished;
             eraserAppService.CustomCommandReceived = Eraser_CustomCommandReceived;
             // The service is created before the window registers for callbacks from it.
-            bool ok = eraserAppService.SendCreateEraseNTService();
+            eraserAppService.SendCreateEraseNTService();
             eraserAppService.SendRegisterWindow();
         }
 
@@ -290,8 +290,6 @@ namespace SecureEraseDropAgent
         {
             double X;
             double Y;
-            // dipScreenWidth is read here but not used by any of the cases below.
-            double dipScreenWidth = SystemParameters.PrimaryScreenWidth;
             double dipScreenHeight = SystemParameters.PrimaryScreenHeight;
             var workArea = SystemParameters.WorkArea;
 
@@ -491,7 +489,6 @@ namespace SecureEraseDropAgent
 
         public void MouseHookService_MouseEnteredHotZone(bool leftButtonPressed)
         {
-            bool hasFullScreenWindow = FullScreenDetector.FullScreenAppExists;
             // Ignores the hot zone while an animation is running or while a full-screen
             // application is in the foreground.
             if (!isAnimationComplete || FullScreenDetector.FullScreenAppExists)
@@ -499,7 +496,7 @@ namespace SecureEraseDropAgent
                 return;
             }
 
-            var ret = Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
+            Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
                                                                           {
                                                                               // The window only opens when the cursor enters the
                                                                               // corner with the left button held, which is
@@ -566,7 +563,7 @@ namespace SecureEraseDropAgent
                                                                                                 // another hotkey press can begin while the paths
                                                                                                 // from this one are being added.
                                                                                                 hotKeyPressed.Pause = false;
-                                                                                                var ret = Dispatcher.Invoke(DispatcherPriority.Normal, 
+                                                                                                Dispatcher.Invoke(DispatcherPriority.Normal, 
                                                                                                     (Action)(() =>
                                                                                                                   {
                                                                                                                       string[] files = obj as string[];
@@ -620,7 +617,7 @@ namespace SecureEraseDropAgent
         private void curApp_Activated()
         {
             App.Log("curApp_Activated ActivationApp.IsActivated == " + ActivationApp.IsActivated);
-            var ret = Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                               (Action)(() =>
                                                         {
                                                             if (CurrentState == CornerWindowState.NotActivated)
@@ -664,7 +661,7 @@ namespace SecureEraseDropAgent
                 // Any exception thrown while adding dropped or copied paths is swallowed here.
                 AddPathsToErase(files, true);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -787,8 +784,7 @@ namespace SecureEraseDropAgent
 
                                                                       App.Log("AFTER SetState FilesAdded");
                                                                       // press ERASE button
-                                                                      var ret =
-                                                                          Dispatcher.BeginInvoke(
+                                                                      Dispatcher.BeginInvoke(
                                                                               DispatcherPriority.Render, (Action)(() =>
                                                                                                                               {
                                                                                                                                   btnErase_Click(btnErase, new RoutedEventArgs());
@@ -807,7 +803,7 @@ namespace SecureEraseDropAgent
 
         private void Eraser_CleaningProgressChanged(double currentProgress)
         {
-             var ret = Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+             Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                                                                                         {
                                                                                             progressErasing.Value = currentProgress;
                                                                                         }));
@@ -817,7 +813,7 @@ namespace SecureEraseDropAgent
         {
             // The erasing list is unbound and cleared before the finished state is shown. That
             // state arms the auto-hide.
-            var ret = Dispatcher.Invoke(DispatcherPriority.Normal, 
+            Dispatcher.Invoke(DispatcherPriority.Normal, 
                 (Action)(() =>
                          {
                              filesEraseListErasing.DataContext = null;
@@ -878,19 +874,17 @@ namespace SecureEraseDropAgent
                         // throws is swallowed.
                         Close_Click();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
                     ActivationAppServiceAsCallback.StartActivation();
-                    bool queued =
-                        ThreadPool.QueueUserWorkItem((obj) =>
+                    ThreadPool.QueueUserWorkItem((obj) =>
                                                      {
                                                          // The one-second delay lets the activation window
                                                          // appear before this window re-enables its button
                                                          // and slides away.
                                                          Thread.Sleep(1000);
-                                                         var ret =
-                                                             Dispatcher.Invoke(DispatcherPriority.Normal,
+                                                         Dispatcher.Invoke(DispatcherPriority.Normal,
                                                                                (Action)(() =>
                                                                                          {
                                                                                              btnErase.IsEnabled = true;
@@ -951,7 +945,7 @@ namespace SecureEraseDropAgent
             if (command == SecureEraseAppServiceAsCallback.StartDemoCommand)
             {
                 isInDemoMode = true;
-                var ret = Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>
                                                                     {
                                                                         if (!formShown)
                                                                         {
@@ -973,7 +967,7 @@ namespace SecureEraseDropAgent
                                             // testFileName is later the only path accepted in demo
                                             // mode.
                                             FileIOHelper.CreateAndShowTestFile(out testFileName);
-                                            var ret = Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+                                            Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                               (Action)(() =>
                                                                                         {
                                                                                             popupFirstStart.IsOpen = true;
