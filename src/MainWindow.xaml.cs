@@ -707,9 +707,9 @@ namespace SecureEraseDropAgent
             AllowDrop = false;
             App.ConfirmWindow = new ConfirmationWindow(notStoredPaths);
             if (_fromDrop)
-                AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick,"Part_Drag_n_Drop");
+                AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick,"Part_Drag_n_Drop");
             else
-                AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Drag_n_Drop");
+                AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Drag_n_Drop");
             bool? showDialog = App.ConfirmWindow.ShowDialog();
             App.ConfirmWindow = null;
             AllowDrop = true;
@@ -847,9 +847,9 @@ namespace SecureEraseDropAgent
                 if (UnlockWindowsHelper.Current.CanCleanShredder())
                 {
                     if (_fromDrop)
-                        AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick, "Part_Erase_All");
+                        AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Part_Erase_All");
                     else
-                        AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Erase_All");
+                        AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Erase_All");
                     App.Log("UnlockWindowsHelper.Current.CanCleanShredder() == true");
                     filesEraseListStatic.DataContext = null;
                     filesEraseListErasing.DataContext = filesDisplayList;
@@ -896,9 +896,9 @@ namespace SecureEraseDropAgent
             else
             {
                 if (_fromDrop)
-                    AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick, "Part_Erase_All");
+                    AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Part_Erase_All");
                 else
-                    AnalyticsTracker.Current.SendEvent((ScreensAnalytics)(ScreenAnalytics.MainWindow), CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Erase_All");
+                    AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Erase_All");
                 App.Log("UnlockWindowsHelper.Current.CanCleanShredder() == true");
                 filesEraseListStatic.DataContext = null;
                 filesEraseListErasing.DataContext = filesDisplayList;

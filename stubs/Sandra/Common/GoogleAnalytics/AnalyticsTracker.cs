@@ -9,11 +9,6 @@ namespace Sandra.Common.GoogleAnalytics
         MainWindow
     }
 
-    public enum ScreenAnalytics
-    {
-        MainWindow
-    }
-
     public enum CategoryAnalytics
     {
         General
