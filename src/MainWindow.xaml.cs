@@ -422,7 +422,7 @@ namespace SecureEraseDropAgent
             slideInStory.Children.Add(animationTop);
             slideInStory.Children.Add(opacityAnim);
 
-            slideInStory.Completed += (ss, e) =>
+            slideInStory.Completed += (sender, e) =>
                                        {
                                            formShown = true;
                                            isAnimationComplete = true;
@@ -473,7 +473,7 @@ namespace SecureEraseDropAgent
             slideOutStory.Children.Add(animationTop);
             slideOutStory.Children.Add(opacityAnim);
 
-            slideOutStory.Completed += (ss, e) =>
+            slideOutStory.Completed += (sender, e) =>
                                         {
                                             // The window is actually hidden only after it has slid
                                             // fully off screen.
@@ -530,7 +530,7 @@ namespace SecureEraseDropAgent
                                                       hotKeyPressed.Pause = true;
                                                   }
                                                   ClipboardInterop clipboard = new ClipboardInterop();
-                                                  clipboard.BackupClipboardData((clipboard2) =>
+                                                  clipboard.BackupClipboardData((backedUpClipboard) =>
                                                                                  {
                                                                                      // Sends Ctrl+C to the focused application so that it
                                                                                      // copies its current selection. The user's clipboard
@@ -547,7 +547,7 @@ namespace SecureEraseDropAgent
                                                                                      {
                                                                                          App.Log("TRY GET CLIPBOARD:" + i);
                                                                                          if (
-                                                                                             clipboard2.GetClipboardData(
+                                                                                             backedUpClipboard.GetClipboardData(
                                                                                                  DataFormats.FileDrop,
                                                                                                  ref obj))
                                                                                          {
@@ -556,8 +556,8 @@ namespace SecureEraseDropAgent
                                                                                          Thread.Sleep(100);
                                                                                      }
                                                                                      App.Log("END TRY GET CLIPBOARD");
-                                                                                     clipboard2.RestoreClipboardData(
-                                                                                            (clipboard3) =>
+                                                                                     backedUpClipboard.RestoreClipboardData(
+                                                                                            (restoredClipboard) =>
                                                                                             {
                                                                                                 // The pause is released before the UI dispatch, so
                                                                                                 // another hotkey press can begin while the paths
@@ -678,9 +678,9 @@ namespace SecureEraseDropAgent
                 if (App.ConfirmWindow != null)
                 {
                     App.ConfirmWindow.Activate();
-                    bool c = App.ConfirmWindow.Topmost;
+                    bool wasTopmost = App.ConfirmWindow.Topmost;
                     App.ConfirmWindow.Topmost = true;
-                    App.ConfirmWindow.Topmost = c;
+                    App.ConfirmWindow.Topmost = wasTopmost;
                 }
 
                 return;
@@ -710,11 +710,11 @@ namespace SecureEraseDropAgent
                 AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick,"Part_Drag_n_Drop");
             else
                 AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainWindow, CategoryAnalytics.General, ActionAnalytics.HoverClick, "Left_Drag_n_Drop");
-            bool? showDialog = App.ConfirmWindow.ShowDialog();
+            bool? dialogResult = App.ConfirmWindow.ShowDialog();
             App.ConfirmWindow = null;
             AllowDrop = true;
             // Cancelling or closing the dialog resets the window exactly as the close button does.
-            if (!showDialog.HasValue || showDialog != true)
+            if (!dialogResult.HasValue || dialogResult != true)
             {
                 btnClose_Click(btnClose, new RoutedEventArgs());
                 return;
