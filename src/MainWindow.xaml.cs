@@ -714,7 +714,7 @@ namespace SecureEraseDropAgent
             App.ConfirmWindow = null;
             AllowDrop = true;
             // Cancelling or closing the dialog resets the window exactly as the close button does.
-            if (!dialogResult.HasValue || dialogResult != true)
+            if (dialogResult != true)
             {
                 btnClose_Click(btnClose, new RoutedEventArgs());
                 return;
